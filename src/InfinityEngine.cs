@@ -155,10 +155,10 @@ namespace InfinityEngine.Utils {
 			// ToDictionary throws on a repeated key, so methods are first reduced to one entry per
 			// name. Lookups by name therefore see only one overload.
 			this.methodsCache = methods.DistinctBy(e => e.Name).ToDictionary(e => e.Name, e => e);
-			// These throw if two fields or properties share a name, which makes the constructor,
-			// and so CacheTypeIfNot, fail.
-			this.fieldsCache = fields.ToDictionary(e => e.Name, e => e);
-			this.propertiesCache = properties.ToDictionary(e => e.Name, e => e);
+			// Fields and properties are reduced the same way, so a field that hides a base one or a
+			// second indexer keeps only its first entry.
+			this.fieldsCache = fields.DistinctBy(e => e.Name).ToDictionary(e => e.Name, e => e);
+			this.propertiesCache = properties.DistinctBy(e => e.Name).ToDictionary(e => e.Name, e => e);
 			this.decorators = new Dictionary<Type, bool>();
 			// The default value is produced once per type through the generic helper and stored
 			// with the rest of the cache.
@@ -267,6 +267,11 @@ namespace InfinityEngine.Utils {
 			return null;
 		}
 	}
+
+	/// <summary>
+	/// Found by name through s_defaultValueMethod; gives the default value of T.
+	/// </summary>
+	static T _GetDefaultValueOf<T>() { return default; }
 
 	static bool IntToBool(object obj) { return ((int)obj) != 0; }
 	static bool FloatToBool(object obj) { return ((float)obj) != 0; }

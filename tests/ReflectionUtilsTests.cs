@@ -1,3 +1,4 @@
+using System.IO;
 using System.Text;
 using InfinityEngine.Utils;
 using Xunit;
@@ -10,5 +11,13 @@ public class ReflectionUtilsTests {
 		Assert.Equal(typeof(ReflectionUtils), ReflectionUtils.FindType("Utils.ReflectionUtils"));
 		Assert.Null(ReflectionUtils.FindType("No.Such.Type"));
 		Assert.Null(ReflectionUtils.FindType(null));
+	}
+
+	[Fact]
+	public void GetCachedPropertyFindsPropertiesAndGivesNullForAbsentNames() {
+		Assert.Equal(typeof(int), ReflectionUtils.GetCachedProperty(typeof(StringBuilder), "Length")?.PropertyType);
+		Assert.Null(ReflectionUtils.GetCachedProperty(typeof(StringBuilder), "Nope"));
+		// StreamReader's field Null hides TextReader.Null.
+		Assert.Equal(typeof(bool), ReflectionUtils.GetCachedProperty(typeof(StreamReader), "EndOfStream")?.PropertyType);
 	}
 }
