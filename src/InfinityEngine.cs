@@ -192,8 +192,8 @@ namespace InfinityEngine.Utils {
 		if (s_assemblyNames == null) {
 			s_assemblyNames = new List<string>();
 			s_assemblies = AppDomain.CurrentDomain.GetAssemblies();
-			foreach (var assemblyName in s_assemblies) {
-				s_assemblyNames.Add(assemblyName.FullName);
+			foreach (var assembly in s_assemblies) {
+				s_assemblyNames.Add(assembly.FullName);
 			}
 		}
 	}
