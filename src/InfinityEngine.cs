@@ -249,8 +249,7 @@ namespace InfinityEngine.Utils {
         catch (Exception ex) {
 			// Any exception during lookup is logged and turns into a null result rather than
 			// propagating.
-			string exception = $"Reflection Utils : Can't find the type ({name})\n {ex}";
-			Debug.LogError(exception);
+			Debug.LogError($"Reflection Utils : Can't find the type ({name})\n {ex}");
 		}
 		return null;
 	}
